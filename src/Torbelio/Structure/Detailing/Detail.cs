@@ -24,7 +24,7 @@ public sealed class BeamLine
 {
     public string Mark { get; set; }                   // "V-1", numbered in plan order
     public double Top { get; set; }
-    public string Direction { get; set; }              // "X" or "Y"
+    public string Direction { get; set; }              // "X", "Y" or "other"
     public Point3 Start { get; set; }
     public Point3 End { get; set; }
     public double Length { get; set; }
@@ -58,7 +58,7 @@ public sealed class BeamSupport
 {
     public double At { get; set; }                     // s along the line, metres
     public double Width { get; set; }
-    public string Kind { get; set; }                   // "Column", "Wall", "Beam" — the drawing's note
+    public string Kind { get; set; }                   // "column", "wall", "beam" or "end" — the drawing's note
     public string By { get; set; }                     // the member or story entity, for the drawing
     public string Grid { get; set; }                   // the nearest grid line, when there is one
     /// <summary>
@@ -193,11 +193,11 @@ public sealed class SlabMesh
     public List<string> Panels { get; set; } = new();
     public double Top { get; set; }
     public double Thickness { get; set; }
-    public double Area { get; set; }                   // the steel area across it, cm2/m
+    public double Area { get; set; }                   // the plan area, m²
     public double Diameter { get; set; }
     public double Spacing { get; set; }
     public bool TopLayer { get; set; } = true;
-    public double Length { get; set; }                 // the longer span tiled
+    public double Length { get; set; }                 // metres of bar in all its layers
     /// <summary>
     /// Two crossing layers at the bottom, and two more when the top is meshed too.
     /// </summary>
