@@ -565,7 +565,7 @@ internal sealed class StructureExport
 
     private EtabsTableData Table(string key, DesignResults d)
     {
-        var t = _a.ReadTable(key);
+        var t = _a.ReadTable(key, null, null);
         // A missing table is noted and the rest of the design is still read.
         if (t == null || t.ReturnCode != 0) { d.Problems.Add("ETABS would not give the table «" + key + "»."); return null; }
         return t;
