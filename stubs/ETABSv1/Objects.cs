@@ -8,12 +8,15 @@ public class cPointObj
     private Dictionary<string, PointData> Points => _m.S.Points;
 
     /// <summary>Adds a point under the name asked for, or the next free number when none is asked or
-    /// the name is taken.</summary>
+    /// the name is taken. Unless mergeOff, a point within 1 mm of an existing one is that point, whose
+    /// name is given back.</summary>
     public int AddCartesian(double x, double y, double z, ref string name, string userName, string csys, bool mergeOff, int mergeNumber)
     {
         string made = "";
         int ret = _m.Edit(() =>
         {
+            made = mergeOff ? "" : Points.FirstOrDefault(p => Math.Sqrt(Math.Pow(p.Value.X - x, 2) + Math.Pow(p.Value.Y - y, 2) + Math.Pow(p.Value.Z - z, 2)) <= 1e-3).Key ?? "";
+            if (made != "") return 0;
             made = string.IsNullOrEmpty(userName) || Points.ContainsKey(userName) ? cSapModel.NextName(Points) : userName;
             Points[made] = new PointData { X = x, Y = y, Z = z };
             return 0;

@@ -74,10 +74,18 @@ public class cSapModel
 
     public string GetModelFilename(bool includePath) => includePath ? S.File : Path.GetFileName(S.File);
     public bool GetModelIsLocked() => S.Locked;
-    /// <summary>Locks or unlocks the model; unlocking it discards the analysis, so no case has run.</summary>
+    /// <summary>Locks or unlocks the model; unlocking it discards the analysis and the design, so no
+    /// case has run and no results or design summaries are left.</summary>
     public int SetModelIsLocked(bool locked)
     {
-        if (!locked) foreach (var c in S.Cases.Values) c.Run = false;
+        if (!locked)
+        {
+            foreach (var c in S.Cases.Values) c.Run = false;
+            S.JointReactions.Clear(); S.JointDisplacements.Clear(); S.FrameForces.Clear(); S.Modes.Clear();
+            S.BaseReactions.Clear(); S.Drifts.Clear(); S.PierForces.Clear();
+            S.SteelSummaries.Clear(); S.ConcreteBeams.Clear(); S.ConcreteColumns.Clear(); S.PierDesigns.Clear();
+            S.SteelDesigned = S.ConcreteDesigned = false;
+        }
         S.Locked = locked;
         return 0;
     }
@@ -99,8 +107,10 @@ public class cSapModel
     /// <summary>Runs an edit unless the model is locked, which refuses every add, delete, edit and run.</summary>
     internal int Edit(Func<int> edit) => S.Locked ? 1 : edit();
 
-    /// <summary>The story whose level is the given elevation, within 1 mm, else "Base".</summary>
-    internal string StoryAt(double z) => S.Stories.FirstOrDefault(s => Math.Abs(S.Elevation(s) - z) < 1e-3)?.Name ?? "Base";
+    /// <summary>The story whose range holds the elevation: the lowest whose level is at or above it,
+    /// within 1 mm, or the top one above them all; "Base" at or below the base.</summary>
+    internal string StoryAt(double z) => z <= S.BaseElevation + 1e-3 ? "Base"
+        : (S.Stories.FirstOrDefault(s => S.Elevation(s) >= z - 1e-3) ?? S.Stories.LastOrDefault())?.Name ?? "Base";
 
     /// <summary>The next free name among the numbers: "3" when "1" and "2" are taken.</summary>
     internal static string NextName<T>(IDictionary<string, T> taken)

@@ -123,11 +123,10 @@ public sealed class ConcreteRebar
     public double CoverBottom { get; set; }
 
     /// <summary>
-    /// A circle's bars as set; a rectangle's corner bars counted once: 4 along 2 by 3 along 3 gives
-    /// 2(4+3)−4 = 10. If either count is zero, the total is 0.
+    /// A rectangle's bars, corner bars counted once: 4 along 2 by 3 along 3 gives 2(4+3)−4 = 10.
+    /// A circle, or a rectangle with either count zero, gives 0.
     /// </summary>
-    public int TotalBars() => Pattern == "circle" ? BarsCircle
-        : BarsAlong2 <= 0 || BarsAlong3 <= 0 ? 0 : 2 * (BarsAlong2 + BarsAlong3) - 4;
+    public int TotalBars() => Pattern == "circle" || BarsAlong2 <= 0 || BarsAlong3 <= 0 ? 0 : 2 * (BarsAlong2 + BarsAlong3) - 4;
 }
 
 /// <summary>A slab, wall or deck property; Kind is "slab", "wall", "deck" or "other".</summary>

@@ -85,6 +85,46 @@ public class DetailerTests
     }
 
     [Fact]
+    public void SlopedBeamsOpeningsTurnedAndRoundColumnsAndCrossingGirdersAreTakenAsTheyStand()
+    {
+        var m = TwoBayFrame.Build();
+        Member Add(string label, string kind, string section, Point3 i, Point3 j, double angle = 0)
+        {
+            var member = new Member { Key = Key(label, "Story1"), Label = label, Story = "Story1", Kind = kind, Section = section, I = i, J = j, Angle = angle };
+            m.Members.Add(member);
+            return member;
+        }
+        Add("S1", "beam", "G30x60", new(20, 0, 3), new(26, 0, 3.5));
+        // A door under line 1 and a 2 × 2 hole in the slab of bay A-B.
+        m.Areas.Add(new Panel { Kind = "wall", Opening = true, Points = { new(2, 0, 0), new(4, 0, 0), new(4, 0, 3.5), new(2, 0, 3.5) } });
+        m.Areas.Add(new Panel { Kind = "floor", Opening = true, Points = { new(1, 1, 3.5), new(3, 1, 3.5), new(3, 3, 3.5), new(1, 3, 3.5) } });
+        // A beam along y = 2.5 in bay A-B, shallower than the beam at x = 3 it runs over.
+        m.Sections.Add(new FrameSection { Name = "B25x40", Depth = 0.4, Width = 0.25 });
+        Add("B9", "beam", "B25x40", new(0, 2.5, 3.5), new(6, 2.5, 3.5));
+        // A 600 × 300 column with its own 5 bars along 2 and 3 along 3, turned 90°, and a round one with its own 8.
+        m.Sections.Add(new FrameSection { Name = "C60x30", Depth = 0.6, Width = 0.3,
+            Concrete = new ConcreteRebar { Pattern = "rect", BarsAlong2 = 5, BarsAlong3 = 3, BarDiameter = 0.02, TieLegs2 = 3, TieLegs3 = 2 } });
+        m.Sections.Add(new FrameSection { Name = "C50R", Shape = "circle", Depth = 0.5, Width = 0.5,
+            Concrete = new ConcreteRebar { Pattern = "circle", BarsCircle = 8, BarDiameter = 0.02 } });
+        Add("C9", "column", "C60x30", new(20, 10, 0), new(20, 10, 3.5), 90);
+        m.Design!.Columns.Add(new ColumnDesign { Key = Add("C10", "column", "C50R", new(30, 10, 0), new(30, 10, 3.5)).Key, As = 0.0025 });
+
+        var d = Detailer.Run(m);
+
+        Assert.Contains("Beam S1@Story1 is not level, so it is left out.", d.Notes);
+        Assert.Equal(new[] { "column", "column", "column" }, d.BeamOf(Key("B1", "Story1"))!.Supports.Select(x => x.Kind));
+        var b9 = d.BeamOf(Key("B9", "Story1"))!;
+        Assert.Equal(new[] { ("beam", 0.0, 0.3), ("beam", 3.0, 0.25), ("beam", 6.0, 0.3) }, b9.Supports.Select(x => (x.Kind, Math.Round(x.At, 3), x.Width)));
+        Assert.Equal(2, b9.Spans.Count);
+        var turned = d.Columns.Single(c => c.X == 20).Segments[0];
+        Assert.Equal((0.3, "check", 3, 5, 2, 3), (turned.B, turned.From, turned.BarsAlongB, turned.BarsAlongH, turned.TieLegsB, turned.TieLegsH));
+        var round = d.Columns.Single(c => c.X == 30).Segments[0];
+        Assert.Equal("design", round.From);
+        Assert.True(round.TotalBars * Bars.Area(round.Diameter) >= 0.0025);
+        Assert.Equal(56.0, d.Slabs[0].Area, 6);
+    }
+
+    [Fact]
     public void TheScheduleAndTheTextListEveryPosition()
     {
         var d = Detailer.Run(TwoBayFrame.Build());

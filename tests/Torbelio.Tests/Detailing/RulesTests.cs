@@ -177,7 +177,7 @@ public class RulesTests
         Assert.True(double.IsNaN(m.StoryElevation("Roof")));
         Assert.Equal(10, new ConcreteRebar { Pattern = "rect", BarsAlong2 = 4, BarsAlong3 = 3 }.TotalBars());
         Assert.Equal(0, new ConcreteRebar { Pattern = "rect", BarsAlong2 = 4 }.TotalBars());
-        Assert.Equal(12, new ConcreteRebar { Pattern = "circle", BarsCircle = 12 }.TotalBars());
+        Assert.Equal(0, new ConcreteRebar { Pattern = "circle", BarsCircle = 12, BarsAlong2 = 4, BarsAlong3 = 3 }.TotalBars());
         Assert.Equal(Member.MakeKey("B1", "Story2"), Member.MakeKey(" B1", "Story2 "));
         Assert.Equal("@", Member.MakeKey(null, null));
     }

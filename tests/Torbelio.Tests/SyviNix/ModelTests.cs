@@ -1,5 +1,6 @@
 using ETABSv1;
 using SyviNix;
+using Torbelio.Structure;
 
 namespace Torbelio.Tests.SyviNix;
 
@@ -141,5 +142,33 @@ public class ModelTests
         Assert.Equal(1, b.SetStories(0.5, new[] { "Story1", "Story2", "Story3" }, new[] { 4.0, 3.5, 3.5 }));
         Assert.Equal("ETABS cannot move the base of a model that has objects; the base stays at 0 m.", b.StoryProblem);
         Assert.Equal(1, b.SetStories(0, new[] { "Story1", "Story2" }, new[] { 4.0 }));
+    }
+
+    [Fact]
+    public void APointOnAnotherIsThatPointAnObjectBetweenLevelsIsOnTheStoryAboveAndUnlockingDiscardsTheResults()
+    {
+        var (m, a) = EtabsFrame.Build();
+        Assert.Equal(0, a.PointObjAddCartesian(12, 5, 7.0005, "X", "Global"));
+        Assert.Equal(18, a.PointObjGetNameList().Names.Length);
+        Assert.Equal(("X", "X"), (a.FrameObjGetPoints("CC2-2").J, a.AreaObjGetPoints("FB-2").Names[2]));
+        Assert.Equal(0, a.EnsureStories(new[] { 3.5, 7, 10.5 }));
+        Assert.Equal("", a.StoryProblem);
+
+        Assert.Equal(0, a.PointObjAddCartesian(0, 0, 5.2, "M1", "Global"));
+        Assert.Equal(0, a.PointObjAddCartesian(6, 0, 5.2, "M2", "Global"));
+        Assert.Equal(0, a.FrameObjAddByPoint("M1", "M2", "G30x60", "GM"));
+        var beam = ((StructureModel)a.ReadStructure(false)).Members.Single(x => x.Label == "GM");
+        Assert.Equal(("Story2", 1.8), (beam.Story, beam.Below));
+
+        Assert.Equal(0, a.LoadPatternsAdd("DEAD", (int)eLoadPatternType.Dead, 1, true));
+        Assert.Equal(0, a.AnalyzeRunAnalysis());
+        m.Results.JointReactions.Add(new("A1-0", "DEAD", new double[6]));
+        Assert.Equal(0, a.DesignConcreteStartDesign());
+        m.DesignConcrete.Beams.Add(new("GM", 0, "DEAD", 0.0012, "DEAD", 0.0006, "DEAD", 0.0008, "DEAD", 0, "DEAD", 0, "", ""));
+        Assert.Equal(0, a.SetModelIsLocked(false));
+        Assert.Equal(0, a.AnalyzeRunAnalysis());
+        Assert.Equal(0, a.ResultsSetupSetCaseSelectedForOutput("DEAD"));
+        Assert.Equal(0, a.ResultsJointReact("A1-0").NumberResults);
+        Assert.NotEqual(0, a.DesignConcreteGetSummaryResultsBeam("ALL").ReturnCode);
     }
 }

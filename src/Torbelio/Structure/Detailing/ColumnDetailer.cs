@@ -66,9 +66,10 @@ internal static class ColumnDetailer
         // size. Otherwise the bars are chosen from the required area.
         if (design != null && !design.ToBeDesigned && design.TotalBars() != 0 && design.BarDiameter > 0)
         {
-            // The section's own bars, as they are set in ETABS.
-            seg.BarsAlongB = design.BarsAlong2;
-            seg.BarsAlongH = design.BarsAlong3;
+            // The section's own bars, as they are set in ETABS: those along 2 lie on the faces along
+            // the local 2 axis, which a turned post lays along H.
+            seg.BarsAlongB = post.Turned ? design.BarsAlong3 : design.BarsAlong2;
+            seg.BarsAlongH = post.Turned ? design.BarsAlong2 : design.BarsAlong3;
             seg.Diameter = design.BarDiameter;
             seg.From = "check";
             if (ok != null && ok.Ratio > 1)
@@ -91,9 +92,11 @@ internal static class ColumnDetailer
         }
 
         // Tie legs set in the section count only when there are at least two of them. Otherwise
-        // they come from the face width and the bar size.
-        seg.TieLegsB = design != null && design.TieLegs2 >= 2 ? design.TieLegs2 : Legs(seg.B, seg.Diameter, r);
-        seg.TieLegsH = design != null && design.TieLegs3 >= 2 ? design.TieLegs3 : Legs(seg.H, seg.Diameter, r);
+        // they come from the face width and the bar size. A turned post swaps them as it swaps the bars.
+        int legsB = design == null ? 0 : post.Turned ? design.TieLegs3 : design.TieLegs2;
+        int legsH = design == null ? 0 : post.Turned ? design.TieLegs2 : design.TieLegs3;
+        seg.TieLegsB = legsB >= 2 ? legsB : Legs(seg.B, seg.Diameter, r);
+        seg.TieLegsH = legsH >= 2 ? legsH : Legs(seg.H, seg.Diameter, r);
         // No leg can sit on a face with no bar.
         seg.TieLegsB = Math.Min(seg.TieLegsB, Math.Max(2, seg.BarsAlongH));
         seg.TieLegsH = Math.Min(seg.TieLegsH, Math.Max(2, seg.BarsAlongB));

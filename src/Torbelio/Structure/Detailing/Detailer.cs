@@ -29,8 +29,8 @@ public static class Detailer
 
         // -- which beams, joined how, resting where --
         var frames = new Frames(model, map, turn, grids);
-        detail.Notes.AddRange(frames.Notes);
         var lines = frames.Lines();
+        detail.Notes.AddRange(frames.Notes);
         // Marks must exist before detailing, since the torsion note and the mark sort below parse
         // them as "B-" plus an integer.
         Number(lines);

@@ -29,6 +29,8 @@ internal sealed class Frames
         public double B { get; init; }
         public double H { get; init; }
         public double Angle { get; init; }
+        /// <summary>Whether the section's local 2 axis lies along Y, so that B comes from its Width.</summary>
+        public bool Turned { get; init; }
     }
 
     /// <summary>One beam member in plan, with its section's sizes.</summary>
@@ -68,9 +70,9 @@ internal sealed class Frames
             double a = ((m.Angle + turn) % 180 + 180) % 180;
             bool swap = Math.Abs(a - 90) < 45;
             Columns.Add(new Post { Member = m, Section = section, X = i.X, Y = i.Y, Bottom = Math.Min(i.Z, j.Z), Top = Math.Max(i.Z, j.Z),
-                B = swap ? section.Width : section.Depth, H = swap ? section.Depth : section.Width, Angle = m.Angle });
+                B = swap ? section.Width : section.Depth, H = swap ? section.Depth : section.Width, Angle = m.Angle, Turned = swap });
         }
-        foreach (var w in model.Areas.Where(p => p.Kind == "wall" && p.Points.Count >= 2))
+        foreach (var w in model.Areas.Where(p => p.Kind == "wall" && !p.Opening && p.Points.Count >= 2))
         {
             var pts = w.Points.Select(P).ToList();
             // The wall's plan trace runs between its two points farthest apart in plan.
@@ -149,9 +151,9 @@ internal sealed class Frames
 
     /// <summary>
     /// The supports of each line in order along it — a column whose top is at the line's level and
-    /// stands on it, a wall under it, a line this one ends on, else a free end — then the spans
-    /// between their faces. A 12 m line on columns 0.4 wide at 0, 6 and 12 gets three "column"
-    /// supports and two spans of 5.6 m: 0.2–5.8 and 6.2–11.8.
+    /// stands on it, a wall under it, a deeper line crossing it between its ends, a line this one ends
+    /// on, else a free end — then the spans between their faces. A 12 m line on columns 0.4 wide at
+    /// 0, 6 and 12 gets three "column" supports and two spans of 5.6 m: 0.2–5.8 and 6.2–11.8.
     /// </summary>
     public void Supports(List<BeamLine> lines)
     {
@@ -190,6 +192,16 @@ internal sealed class Frames
                 else continue;
                 var p = line.At(at);
                 found.Add(new BeamSupport { Kind = "wall", At = at, Width = width, By = "wall", Grid = GridAt(p.X, p.Y, ux, uy) });
+            }
+            foreach (var o in lines.Where(o => o != line && Math.Abs(o.Top - line.Top) <= 0.01 && o.Depth > line.Depth && Crosses(o, line)))
+            {
+                var (s1, d1) = Local(o.Start);
+                var (s2, d2) = Local(o.End);
+                if (d1 * d2 >= 0 || Math.Min(Math.Abs(d1), Math.Abs(d2)) <= 0.01) continue;
+                double at = s1 + (s2 - s1) * d1 / (d1 - d2);
+                if (at <= 0.01 || at >= line.Length - 0.01 || found.Any(x => Math.Abs(x.At - at) <= x.Width / 2 + 0.01)) continue;
+                var p = line.At(at);
+                found.Add(new BeamSupport { Kind = "beam", At = at, Width = o.Width, By = o.Mark, Grid = GridAt(p.X, p.Y, ux, uy) });
             }
             foreach (double end in new[] { 0, line.Length })
             {
