@@ -90,6 +90,9 @@ public class RulesTests
         ColumnDetailer.Choose(seg, 0.006, Rules);
         // 60 cm² leaves no gap at any size: the biggest, the same count on both faces.
         Assert.Equal((0.032, 3, 3), (seg.Diameter, seg.BarsAlongB, seg.BarsAlongH));
+        // Sixteen Ø32's worth takes five a face: 16 bars round the cage, not 12.
+        ColumnDetailer.Choose(seg, 16 * Bars.Area(0.032) - 1e-6, Rules);
+        Assert.Equal(16, seg.TotalBars);
         Assert.Equal((2, 3), (ColumnDetailer.Legs(0.4, 0.02, Rules), ColumnDetailer.Legs(0.7, 0.02, Rules)));
 
         var m = TwoBayFrame.Build();
@@ -109,6 +112,10 @@ public class RulesTests
 
         m.Sections[0].Concrete!.ToBeDesigned = true;
         Assert.Contains("Column C2@Story1: no design steel from ETABS; 1% of the section is used.", Detailer.Run(m).Notes);
+        // A 1.0 × 0.3 column with no bars of its own: four along each wide face, each held by a leg across it.
+        (m.Sections[0].Depth, m.Sections[0].Width, m.Sections[0].Concrete) = (1.0, 0.3, null);
+        var wide = Detailer.Run(m).Columns.Single(c => c.Place == "A-1").Segments[0];
+        Assert.Equal((4, 2, 2, 4), (wide.BarsAlongB, wide.BarsAlongH, wide.TieLegsB, wide.TieLegsH));
     }
 
     [Fact]

@@ -92,11 +92,12 @@ internal static class ColumnDetailer
         }
 
         // Tie legs set in the section count only when there are at least two of them. Otherwise
-        // they come from the face width and the bar size. A turned post swaps them as it swaps the bars.
+        // they come from the width of the face they stand across and the bar size: the legs along B
+        // stand across the H faces. A turned post swaps them as it swaps the bars.
         int legsB = design == null ? 0 : post.Turned ? design.TieLegs3 : design.TieLegs2;
         int legsH = design == null ? 0 : post.Turned ? design.TieLegs2 : design.TieLegs3;
-        seg.TieLegsB = legsB >= 2 ? legsB : Legs(seg.B, seg.Diameter, r);
-        seg.TieLegsH = legsH >= 2 ? legsH : Legs(seg.H, seg.Diameter, r);
+        seg.TieLegsB = legsB >= 2 ? legsB : Legs(seg.H, seg.Diameter, r);
+        seg.TieLegsH = legsH >= 2 ? legsH : Legs(seg.B, seg.Diameter, r);
         // No leg can sit on a face with no bar.
         seg.TieLegsB = Math.Min(seg.TieLegsB, Math.Max(2, seg.BarsAlongH));
         seg.TieLegsH = Math.Min(seg.TieLegsH, Math.Max(2, seg.BarsAlongB));
@@ -158,10 +159,11 @@ internal static class ColumnDetailer
             }
         }
 
-        // None of them leaves the gap: the biggest size, the same count on both faces.
+        // None of them leaves the gap: the biggest size, the same count n on both faces, enough that
+        // the 4n − 4 bars round the cage carry the area. Sixteen bars' worth gives 5 a face.
         var best = r.Sizes.Max() / 1000.0;
         seg.Diameter = best;
-        seg.BarsAlongB = seg.BarsAlongH = Math.Max(2, (int)Math.Ceiling(Math.Sqrt(area / Bars.Area(best))));
+        seg.BarsAlongB = seg.BarsAlongH = Math.Max(2, (int)Math.Ceiling(area / Bars.Area(best) / 4 - 1e-9) + 1);
     }
 
     /// <summary>The legs across one face: the hoop's two ends, then an inner one wherever the span between
