@@ -808,6 +808,8 @@ namespace SyviNix
         private int AddStoriesOnTop(string[] names, double[] heights)
         {
             var units = _m.GetPresentUnits();
+            // The heights come in the caller's units: a 3500 mm story is 3.5 m.
+            var toMetres = LengthInMm() / 1000d;
             var path = GetModelFilename();
             var openedFromFile = !string.IsNullOrEmpty(path) && File.Exists(path);
             // The model is read in kN-m-C so the coordinate keys from Where() before and after the
@@ -834,8 +836,8 @@ namespace SyviNix
             int header = lines.FindIndex(l => l.TrimStart().StartsWith("$ STORIES", StringComparison.OrdinalIgnoreCase));
             var unitLine = lines.FirstOrDefault(l => l.TrimStart().StartsWith("UNITS", StringComparison.OrdinalIgnoreCase)) ?? "";
             var quoted = System.Text.RegularExpressions.Regex.Matches(unitLine, "\"([^\"]*)\"").Cast<System.Text.RegularExpressions.Match>().Select(x => x.Groups[1].Value).ToList();
-            // The second quoted value on the e2k UNITS line is the length unit. Heights are given
-            // in metres and multiplied by this factor, so a 3.5 m story in a model written in mm
+            // The second quoted value on the e2k UNITS line is the length unit. Heights are turned
+            // into metres and multiplied by this factor, so a 3.5 m story in a model written in mm
             // becomes HEIGHT 3500. An unknown unit gives 0, and the import is then refused.
             double perMetre = quoted.Count > 1 ? PerMetre(quoted[1]) : 0;
             // A STORY line that mentions TOWER marks a multi-tower model. Inserting plain STORY
@@ -858,7 +860,7 @@ namespace SyviNix
             {
                 // "R" formatting with the invariant culture writes the height so it reads back
                 // exactly, with a dot as the decimal mark on any system locale.
-                cut.Add("  STORY \"" + names[i] + "\"  HEIGHT " + (heights[i] * perMetre).ToString("R", CultureInfo.InvariantCulture) + " MASTERSTORY \"Yes\"  ");
+                cut.Add("  STORY \"" + names[i] + "\"  HEIGHT " + (heights[i] * toMetres * perMetre).ToString("R", CultureInfo.InvariantCulture) + " MASTERSTORY \"Yes\"  ");
             }
             lines.InsertRange(header + 1, cut);
             File.WriteAllLines(exported, lines);

@@ -56,9 +56,14 @@ namespace SyviNix
             return t;
         }
 
+        /// <summary>
+        /// Writes one row in place of the row whose <paramref name="keyField"/> holds
+        /// <paramref name="keyValue"/>. A row without that field takes the key there: "EQX" with
+        /// { C = 0.2 } replaces the row named EQX.
+        /// </summary>
         public int Upsert(string key, string keyField, string keyValue,
                           System.Collections.Generic.Dictionary<string, string> row) =>
-            Edit(key, keyField, new System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>> { row }, false).ReturnCode;
+            Edit(key, keyField, new System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>> { keyField == null || Value(row, keyField) != null ? row : new System.Collections.Generic.Dictionary<string, string>(row) { [keyField] = keyValue } }, false).ReturnCode;
 
         /// <summary>Edits one table and applies it back.</summary>
         public EtabsTableEdit Edit(string key, string keyField,

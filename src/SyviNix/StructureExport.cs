@@ -279,7 +279,7 @@ internal sealed class StructureExport
             if (s.Shape == "circle" && s.Width == 0) s.Width = s.Depth;
             string file = "", sect = "", notes = "";
             eFramePropType ft = t;
-            if (_m.PropFrame.GetNameInPropFile(k, ref file, ref sect, ref notes, ref ft) == 0 && !string.IsNullOrEmpty(file)) s.Catalog = file;
+            if (_m.PropFrame.GetNameInPropFile(k, ref sect, ref file, ref notes, ref ft) == 0 && !string.IsNullOrEmpty(file)) s.Catalog = file;
             // Only rectangular and circular sections get concrete bar data. Other shapes leave
             // Concrete unset.
             if (t == eFramePropType.Rectangular || t == eFramePropType.Circle) s.Concrete = ConcreteBars(k);

@@ -84,6 +84,9 @@ public class LoadsTests
         Assert.Equal((0.05, 0.15), (a.AutoSeismicGetUserCoefficient("EQX").Ecc, a.AutoSeismicGetUserCoefficient("EQX").C));
         Assert.Equal(2, a.ReadTable(table, null, null).Rows.Count);
         Assert.Equal(1, a.AutoSeismicGetUserCoefficient("EQZ").ReturnCode);
+        // A row given its key apart replaces the keyed row as well.
+        Assert.Equal(0, a.Tables.Upsert(table, "Name", "EQY", new() { ["C"] = "0.2" }));
+        Assert.Equal((2, 0.2), (a.ReadTable(table, null, null).Rows.Count, a.AutoSeismicGetUserCoefficient("EQY").C));
     }
 
     [Fact]
