@@ -175,21 +175,21 @@ internal static class BeamDetailer
             // span. Over a cantilever they reach the beam end. Bottom extras are anchored past the
             // support faces.
             double f = gr.Item1 - ext, t = gr.Item2 + ext;
-            foreach (var member in line.Supports.Where(x => x.Kind != "end"
+            foreach (var support in line.Supports.Where(x => x.Kind != "end"
                          && x.Left - 0.01 <= gr.Item2 && x.Right + 0.01 >= gr.Item1))
             {
-                var leftSpan = line.Spans.LastOrDefault(sp => sp.To <= member.Left + 1e-6);
-                var rightSpan = line.Spans.FirstOrDefault(sp => sp.From >= member.Right - 1e-6);
+                var leftSpan = line.Spans.LastOrDefault(sp => sp.To <= support.Left + 1e-6);
+                var rightSpan = line.Spans.FirstOrDefault(sp => sp.From >= support.Right - 1e-6);
                 if (face == "top")
                 {
-                    if (leftSpan != null) f = Math.Min(f, leftSpan.Cantilever ? from0 : member.Left - r.TopExtraFraction * leftSpan.Clear);
-                    if (rightSpan != null) t = Math.Max(t, rightSpan.Cantilever ? to0 : member.Right + r.TopExtraFraction * rightSpan.Clear);
+                    if (leftSpan != null) f = Math.Min(f, leftSpan.Cantilever ? from0 : support.Left - r.TopExtraFraction * leftSpan.Clear);
+                    if (rightSpan != null) t = Math.Max(t, rightSpan.Cantilever ? to0 : support.Right + r.TopExtraFraction * rightSpan.Clear);
                 }
                 else
                 {
                     double anchor = r.Lap(d).AnchorBottom;
-                    if (leftSpan != null) f = Math.Min(f, member.Left - anchor);
-                    if (rightSpan != null) t = Math.Max(t, member.Right + anchor);
+                    if (leftSpan != null) f = Math.Min(f, support.Left - anchor);
+                    if (rightSpan != null) t = Math.Max(t, support.Right + anchor);
                 }
             }
             // Extras are clipped to the ends of the continuous bars so that they never run past
@@ -296,10 +296,9 @@ internal static class BeamDetailer
         // Two corner legs are used, plus one more leg for every MaxUntiedSpan across the inside
         // width. The total never exceeds the number of continuous top bars, since each leg needs a
         // bar to hold.
-        int corners = 2 + Math.Max(0, (int)Math.Ceiling(inside / r.MaxUntiedSpan - 1e-9) - 1);
-        corners = Math.Min(corners, Math.Max(2, topBars));
-        double av = corners * Bars.Area(stirrups);
-        double ds = dEff;
+        int legs = 2 + Math.Max(0, (int)Math.Ceiling(inside / r.MaxUntiedSpan - 1e-9) - 1);
+        legs = Math.Min(legs, Math.Max(2, topBars));
+        double av = legs * Bars.Area(stirrups);
         double Spacing(double from, double to, double max)
         {
             double worst = Max(needs, from, to, n => n.Shear);
@@ -322,9 +321,9 @@ internal static class BeamDetailer
         // The close spacing at the ends: the least of the end spacing, d/4, eight main bars, 24 stirrup bars
         // and 300 mm — or six main bars and 150 mm in a special frame.
         double endZone = r.Special
-            ? Math.Min(Math.Min(r.BeamEndSpacing, ds / 4), Math.Min(6 * d, 0.150))
-            : Math.Min(Math.Min(r.BeamEndSpacing, ds / 4), Math.Min(8 * d, Math.Min(24 * stirrups, 0.300)));
-        double mid = Math.Min(r.BeamMidSpacing, ds / 2);
+            ? Math.Min(Math.Min(r.BeamEndSpacing, dEff / 4), Math.Min(6 * d, 0.150))
+            : Math.Min(Math.Min(r.BeamEndSpacing, dEff / 4), Math.Min(8 * d, Math.Min(24 * stirrups, 0.300)));
+        double mid = Math.Min(r.BeamMidSpacing, dEff / 2);
         foreach (var span in line.Spans)
         {
             var fromSupport = line.Supports.LastOrDefault(s => s.At <= span.From + 1e-6);
@@ -334,14 +333,14 @@ internal static class BeamDetailer
             if (span.Cantilever)
             {
                 double s = Spacing(span.From, span.To, endZone);
-                Zone(line, from, to, s, corners, "uniform", "a cantilever: close stirrups all along it", r);
+                Zone(line, from, to, s, legs, "uniform", "a cantilever: close stirrups all along it", r);
                 continue;
             }
             if (!line.Frame)
             {
                 // No column holds this beam: one spacing along it, from shear alone.
                 double s = Spacing(span.From, span.To, mid);
-                Zone(line, from, to, s, corners, "uniform", "no column holds this beam: one spacing, from shear", r);
+                Zone(line, from, to, s, legs, "uniform", "no column holds this beam: one spacing, from shear", r);
                 continue;
             }
             double ext = r.BeamEndZoneDepths * span.Depth + r.FirstStirrup;
@@ -353,7 +352,7 @@ internal static class BeamDetailer
             if (endFrom > 0)
             {
                 double s = Spacing(span.From, span.From + endFrom, endZone);
-                Zone(line, from, span.From + endFrom, s, corners, "end", "2h from the column face (ACI 18.6.4)", r);
+                Zone(line, from, span.From + endFrom, s, legs, "end", "2h from the column face (ACI 18.6.4)", r);
                 midFrom = span.From + endFrom;
             }
             double midTo = endTo > 0 ? span.To - endTo : to;
@@ -363,13 +362,13 @@ internal static class BeamDetailer
                 double s = Spacing(midFrom, midTo, mid);
                 // The middle zone leaves out the stirrups on the boundaries with the end zones,
                 // because each end zone already places one there.
-                Zone(line, midFrom, midTo, s, corners, "middle", "between the end zones", r,
+                Zone(line, midFrom, midTo, s, legs, "middle", "between the end zones", r,
                     first: endFrom > 0 ? 1 : 0, last: endTo > 0 ? 1 : 0);
             }
             if (endTo > 0)
             {
                 double s = Spacing(span.To - endTo, span.To, endZone);
-                Zone(line, span.To - endTo, to, s, corners, "end", "2h from the column face (ACI 18.6.4)", r);
+                Zone(line, span.To - endTo, to, s, legs, "end", "2h from the column face (ACI 18.6.4)", r);
             }
         }
     }
@@ -379,11 +378,11 @@ internal static class BeamDetailer
     private static void Zone(BeamLine line, double from, double to, double s, int legs, string kind, string why, DetailingRules r,
         int first = 0, int last = 0)
     {
-        double n = to - from;
+        double length = to - from;
         // Stirrups are counted with a pitch of s from 'from'. When 'last' is 1, the stirrup that
         // would land on 'to' is dropped, because the next zone places it. For example, a gap of
         // 1.0 m at 0.2 m with last = 1 and first = 1 gives ceil(5) - 1 - 1 + 1 = 4.
-        int count = (last == 1 ? (int)Math.Ceiling(n / s - 1e-9) - 1 : (int)Math.Floor(n / s + 1e-9)) - first + 1;
+        int count = (last == 1 ? (int)Math.Ceiling(length / s - 1e-9) - 1 : (int)Math.Floor(length / s + 1e-9)) - first + 1;
         if (count <= 0) return;
         line.Stirrups.Add(new StirrupZone { From = from, To = to, First = from + first * s, Spacing = s, Count = count,
             Diameter = r.StirrupBar / 1000.0, Legs = legs, Kind = kind, Why = why });

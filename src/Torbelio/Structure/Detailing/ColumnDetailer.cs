@@ -60,8 +60,8 @@ internal static class ColumnDetailer
                             .Select(b => b.Depth).DefaultIfEmpty(0).Max();
 
         var design = post.Section.Concrete;
-        var ok = m.Design?.Column(post.Member.Key);
-        seg.Ratio = ok?.Ratio ?? 0;
+        var result = m.Design?.Column(post.Member.Key);
+        seg.Ratio = result?.Ratio ?? 0;
         // The section's own bars are used only when ETABS holds a checked section with bars and a
         // size. Otherwise the bars are chosen from the required area.
         if (design != null && !design.ToBeDesigned && design.TotalBars() != 0 && design.BarDiameter > 0)
@@ -72,13 +72,13 @@ internal static class ColumnDetailer
             seg.BarsAlongH = post.Turned ? design.BarsAlong2 : design.BarsAlong3;
             seg.Diameter = design.BarDiameter;
             seg.From = "check";
-            if (ok != null && ok.Ratio > 1)
-                notes.Add($"Column {post.Member.Key} («{seg.Section}», {design.TotalBars()}Ø{Bars.Mm(design.BarDiameter)}): ETABS's P-M-M ratio is {ok.Ratio.ToString("0.00", CultureInfo.InvariantCulture)} — over 1. The bars are drawn as ETABS has them; check the section.");
+            if (result != null && result.Ratio > 1)
+                notes.Add($"Column {post.Member.Key} («{seg.Section}», {design.TotalBars()}Ø{Bars.Mm(design.BarDiameter)}): ETABS's P-M-M ratio is {result.Ratio.ToString("0.00", CultureInfo.InvariantCulture)} — over 1. The bars are drawn as ETABS has them; check the section.");
         }
         else
         {
             // The steel area ETABS's design asks for; 1% of the section when there is none.
-            double area = ok?.As ?? 0;
+            double area = result?.As ?? 0;
             // With no design result, or a zero area, 1% of B×H is used: a 0.40×0.40 section gives
             // 0.0016 m².
             if (area <= 0)
@@ -140,20 +140,20 @@ internal static class ColumnDetailer
             var need = Math.Max(4, (int)Math.Ceiling(area / Bars.Area(d) - 1e-9));
 
             // The bars shared out between the faces in proportion to their widths.
-            var on = Math.Max(2, (int)Math.Round(need * seg.B / (2.0 * (seg.B + seg.H))) + 1);
-            var along = Math.Max(2, (int)Math.Ceiling((need - 2 * (on - 2)) / 2.0));
-            while (2 * (on + along) - 4 < need) along++;
+            var alongB = Math.Max(2, (int)Math.Round(need * seg.B / (2.0 * (seg.B + seg.H))) + 1);
+            var alongH = Math.Max(2, (int)Math.Ceiling((need - 2 * (alongB - 2)) / 2.0));
+            while (2 * (alongB + alongH) - 4 < need) alongH++;
 
             var gap = Math.Max(1.5 * d, 0.04);
             var used = 2.0 * (r.ColumnCover + r.StirrupBar / 1000.0) + d;
             // The clear gap between bars is the larger of 1.5 bar diameters and 40 mm, measured
             // inside the cover and the tie on each side.
-            var fill = (seg.B - used) / Math.Max(1, on - 1) - d >= gap;
-            var face = (seg.H - used) / Math.Max(1, along - 1) - d >= gap;
-            if (fill && face)
+            var fitsB = (seg.B - used) / Math.Max(1, alongB - 1) - d >= gap;
+            var fitsH = (seg.H - used) / Math.Max(1, alongH - 1) - d >= gap;
+            if (fitsB && fitsH)
             {
-                seg.BarsAlongB = on;
-                seg.BarsAlongH = along;
+                seg.BarsAlongB = alongB;
+                seg.BarsAlongH = alongH;
                 seg.Diameter = d;
                 return;
             }
@@ -186,10 +186,10 @@ internal static class ColumnDetailer
             // When the next storey starts at this top, within 10 mm, the bars run up by the column
             // lap above its bottom. Otherwise they stop at the cover and are hooked 90°.
             var to = up != null && up.Bottom <= seg.Top + 0.01 ? up.Bottom + lap.ColumnLap : seg.Top - r.ColumnCover;
-            var top = up == null || up.Bottom > seg.Top + 0.01;
+            var hooked = up == null || up.Bottom > seg.Top + 0.01;
             var bar = BeamDetailer.Run(seg.TotalBars, seg.Diameter, "main", "column", seg.Bottom, to, 0, 0,
-                                       top ? 90 : 0, top ? lap.Hook : 0, r,
-                                       top ? $"{seg.BarsText} from {Labels.Elev(seg.Bottom)}, hooked into the top at {Labels.Elev(seg.Top)}"
+                                       hooked ? 90 : 0, hooked ? lap.Hook : 0, r,
+                                       hooked ? $"{seg.BarsText} from {Labels.Elev(seg.Bottom)}, hooked into the top at {Labels.Elev(seg.Top)}"
                                            : $"{seg.BarsText} from {Labels.Elev(seg.Bottom)} to {Labels.Mm(lap.ColumnLap)} above {Labels.Elev(up!.Bottom)} (the column lap of Ø{Bars.Mm(seg.Diameter)})");
             s.Bars.Add(bar);
         }
@@ -219,10 +219,10 @@ internal static class ColumnDetailer
             var design = m.Design?.Column(seg.Key);
             if (design != null)
             {
-                var legArea = seg.TieLegsB * Bars.Area(t);
-                var legArea2 = seg.TieLegsH * Bars.Area(t);
-                var need = Math.Max(design.AvMajor > 0 ? design.AvMajor / Math.Min(legArea, legArea2) : 0,
-                                    design.AvMinor > 0 ? design.AvMinor / Math.Min(legArea, legArea2) : 0);
+                var legAreaB = seg.TieLegsB * Bars.Area(t);
+                var legAreaH = seg.TieLegsH * Bars.Area(t);
+                var need = Math.Max(design.AvMajor > 0 ? design.AvMajor / Math.Min(legAreaB, legAreaH) : 0,
+                                    design.AvMinor > 0 ? design.AvMinor / Math.Min(legAreaB, legAreaH) : 0);
                 // need is ties per metre: the area asked for over the area of one set of legs,
                 // taking the face with fewer legs. Its inverse is the spacing.
                 if (need > 1e-9)
@@ -293,8 +293,8 @@ internal static class ColumnDetailer
     {
         // Elevations are part of the key, so only stacks with identical storey heights and tie
         // zones share a mark.
-        var parts = s.Segments.Select(x => $"{eg(x.Bottom)}:{eg(x.Top)}:{eg(x.B)}x{eg(x.H)}:{x.BarsAlongB}/{x.BarsAlongH}Ø{eg(x.Diameter)}:{x.TieLegsB}/{x.TieLegsH}:{eg(x.Joint)}")
-                       .Concat(s.Ties.Select(z => $"{eg(z.From)}-{eg(z.To)}@{eg(z.Spacing)}"));
+        var parts = s.Segments.Select(x => $"{Mm(x.Bottom)}:{Mm(x.Top)}:{Mm(x.B)}x{Mm(x.H)}:{x.BarsAlongB}/{x.BarsAlongH}Ø{Mm(x.Diameter)}:{x.TieLegsB}/{x.TieLegsH}:{Mm(x.Joint)}")
+                       .Concat(s.Ties.Select(z => $"{Mm(z.From)}-{Mm(z.To)}@{Mm(z.Spacing)}"));
         return string.Join("|", parts);
     }
 
@@ -302,5 +302,5 @@ internal static class ColumnDetailer
     /// Metres to whole millimetres, with a culture-free format so the keys do not change with the
     /// locale.
     /// </summary>
-    internal static string eg(double v) => Math.Round(v * 1000).ToString(CultureInfo.InvariantCulture);
+    internal static string Mm(double v) => Math.Round(v * 1000).ToString(CultureInfo.InvariantCulture);
 }

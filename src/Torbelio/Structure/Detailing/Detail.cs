@@ -47,11 +47,11 @@ public sealed class BeamLine
         return new Point3(Start.X + (End.X - Start.X) * f, Start.Y + (End.Y - Start.Y) * f, Start.Z + (End.Z - Start.Z) * f);
     }
 
-    public string Section => $"{Bars0(Width)}x{Bars0(Depth)}";
+    public string Section => $"{Mm(Width)}x{Mm(Depth)}";
     /// <summary>
     /// Metres to whole millimetres, invariant culture: 0.3 gives "300".
     /// </summary>
-    private static string Bars0(double m) => Math.Round(m * 1000).ToString("0", CultureInfo.InvariantCulture);
+    private static string Mm(double m) => Math.Round(m * 1000).ToString("0", CultureInfo.InvariantCulture);
 }
 
 public sealed class BeamSupport

@@ -12,9 +12,9 @@ public static class DetailText
     public static string Report(Detail d, bool bars = true)
     {
         var b = new System.Collections.Generic.List<string>();
-        var steel = Schedule.Weight(d.Schedule, "beams"); var col = Schedule.Weight(d.Schedule, "columns"); var slab = Schedule.Weight(d.Schedule, "slabs");
+        var beams = Schedule.Weight(d.Schedule, "beams"); var col = Schedule.Weight(d.Schedule, "columns"); var slab = Schedule.Weight(d.Schedule, "slabs");
         // Group weights are held in kg and printed in tonnes, e.g. 12345.6 kg shows as 12.35 t.
-        b.Add(string.Create(CultureInfo.InvariantCulture, $"{d.Beams.Count} beam lines, {d.Columns.Count} column stacks in {d.ColumnTypes.Count} types, {d.Slabs.Count} slab meshes; steel: beams {steel / 1000:0.00} t, columns {col / 1000:0.00} t, slabs {slab / 1000:0.00} t."));
+        b.Add(string.Create(CultureInfo.InvariantCulture, $"{d.Beams.Count} beam lines, {d.Columns.Count} column stacks in {d.ColumnTypes.Count} types, {d.Slabs.Count} slab meshes; steel: beams {beams / 1000:0.00} t, columns {col / 1000:0.00} t, slabs {slab / 1000:0.00} t."));
         foreach (var l in d.Beams)
         {
             // A support without a grid name shows its kind alone.

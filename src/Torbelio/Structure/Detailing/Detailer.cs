@@ -39,12 +39,12 @@ public static class Detailer
         frames.Supports(lines);
 
         // -- rebar per beam; beams that sit on beams only are collected for a note --
-        var torsioning = new System.Collections.Generic.List<string>();
+        var onBeams = new System.Collections.Generic.List<string>();
         foreach (var line in lines)
-            BeamDetailer.Detail(line, frames.Needs(line, rules), rules, detail.Notes, torsioning);
-        if (torsioning.Count > 0)
-            detail.Notes.Add(torsioning.Count + " beams sit on beams only ("
-                + string.Join(", ", torsioning.OrderBy(m => int.Parse(m[2..], CultureInfo.InvariantCulture)))
+            BeamDetailer.Detail(line, frames.Needs(line, rules), rules, detail.Notes, onBeams);
+        if (onBeams.Count > 0)
+            detail.Notes.Add(onBeams.Count + " beams sit on beams only ("
+                + string.Join(", ", onBeams.OrderBy(m => int.Parse(m[2..], CultureInfo.InvariantCulture)))
                 + "): ETABS's torsion steel is left out of them as compatibility torsion (Rules ▸ torsion).");
         // in mark order
         detail.Beams = lines.OrderBy(l => int.Parse(l.Mark[2..], CultureInfo.InvariantCulture)).ToList();
@@ -86,11 +86,11 @@ public static class Detailer
         // Lengths enter the signature in whole millimetres, so beams differing by less than half a
         // millimetre still match.
         string Sig(BeamLine d) =>
-            eh(d.Width) + "x" + eh(d.Depth) + "|" +
-            string.Join(";", d.Spans.Select(s => eh(s.Clear))) + "|" +
-            string.Join(";", d.Supports.Select(s => s.Kind + eh(s.Width))) + "|" +
-            string.Join(";", d.Bars.Select(e => e.Face + e.Count + "x" + eh(e.Diameter) + ":" + eh(e.From) + "-" + eh(e.To))) + "|" +
-            string.Join(";", d.Stirrups.Select(z => z.Count + "@" + eh(z.Spacing)));
+            Mm(d.Width) + "x" + Mm(d.Depth) + "|" +
+            string.Join(";", d.Spans.Select(s => Mm(s.Clear))) + "|" +
+            string.Join(";", d.Supports.Select(s => s.Kind + Mm(s.Width))) + "|" +
+            string.Join(";", d.Bars.Select(e => e.Face + e.Count + "x" + Mm(e.Diameter) + ":" + Mm(e.From) + "-" + Mm(e.To))) + "|" +
+            string.Join(";", d.Stirrups.Select(z => z.Count + "@" + Mm(z.Spacing)));
 
         // A beam with no twin keeps SameAs as it was; each beam in a group lists every other mark,
         // but never its own.
@@ -102,6 +102,6 @@ public static class Detailer
     /// <summary>
     /// Metres to whole millimetres as invariant text, e.g. 0.3004 gives "300".
     /// </summary>
-    internal static string eh(double v) => System.Math.Round(v * 1000)
+    internal static string Mm(double v) => System.Math.Round(v * 1000)
         .ToString(CultureInfo.InvariantCulture);
 }

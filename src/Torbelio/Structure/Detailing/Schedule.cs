@@ -97,12 +97,12 @@ public static class Schedule
                 double inside = 2 * rules.ColumnCover + stirrupØ;
                 double width = Round(seg.B - inside), depth = Round(seg.H - inside);
                 z.Pos = Tie("columns", "hoop", stirrupØ, new List<double> { width, depth }, z.Count).Pos;
-                var alsoTypes = new List<string>();
-                if (seg.TieLegsB > 2) alsoTypes.Add(Tie("columns", "tie", stirrupØ, new List<double> { width }, z.Count * (seg.TieLegsB - 2)).Pos);
-                if (seg.TieLegsH > 2) alsoTypes.Add(Tie("columns", "tie", stirrupØ, new List<double> { depth }, z.Count * (seg.TieLegsH - 2)).Pos);
+                var tieMarks = new List<string>();
+                if (seg.TieLegsB > 2) tieMarks.Add(Tie("columns", "tie", stirrupØ, new List<double> { width }, z.Count * (seg.TieLegsB - 2)).Pos);
+                if (seg.TieLegsH > 2) tieMarks.Add(Tie("columns", "tie", stirrupØ, new List<double> { depth }, z.Count * (seg.TieLegsH - 2)).Pos);
                 // Both directions can land on the same tie mark in a square cage, so repeats are
                 // dropped.
-                if (alsoTypes.Count > 0) z.TiePos = string.Join("+", alsoTypes.Distinct());
+                if (tieMarks.Count > 0) z.TiePos = string.Join("+", tieMarks.Distinct());
             }
         }
         // slabs: a mesh is its own shape (spacing×spacing) and position
