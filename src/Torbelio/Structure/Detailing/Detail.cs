@@ -22,7 +22,7 @@ public sealed class Detail
 ///        the supports between them, with every bar of every span on it.</summary>
 public sealed class BeamLine
 {
-    public string Mark { get; set; }                   // "V-1", numbered in plan order
+    public string Mark { get; set; }                   // "B-1", numbered in plan order
     public double Top { get; set; }
     public string Direction { get; set; }              // "X", "Y" or "other"
     public Point3 Start { get; set; }
@@ -37,7 +37,7 @@ public sealed class BeamLine
     public double MainBar { get; set; }                // the section's longitudinal bar, in metres
     public List<BarRun> Bars { get; set; } = new();
     public List<StirrupZone> Stirrups { get; set; } = new();
-    public List<string> SameAs { get; set; } = new();  // "V-3 has the same bars" — a short note on the drawing
+    public List<string> SameAs { get; set; } = new();  // "B-3 has the same bars" — a short note on the drawing
 
     /// <summary>The point s metres along the line.</summary>
     public Point3 At(double s)
@@ -217,10 +217,10 @@ public sealed class ColumnType
 /// <summary>One bar position of the schedule.</summary>
 public sealed class SchedulePosition
 {
-    public string Group { get; set; }                  // "C-1"
+    public string Group { get; set; }                  // "beams", "columns" or "slabs"
     public string Pos { get; set; }
     public double Diameter { get; set; }
-    public string Shape { get; set; }                  // "--", "L", "-"
+    public string Shape { get; set; }                  // "straight", "L", "U", "hoop", "tie" or "mesh"
     public double Length { get; set; }                 // piece's length, metres
     public List<double> Dims { get; set; } = new();    // the legs, anticlockwise from its left end, metres
     public int Count { get; set; }
