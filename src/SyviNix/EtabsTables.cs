@@ -87,7 +87,7 @@ namespace SyviNix
                         cols.Add(f);
 
             // The table as it stands, plus these entities (or a full replacement).
-            var table2 = new System.Collections.Generic.List<string[]>();
+            var edited = new System.Collections.Generic.List<string[]>();
             if (!replaceAll)
             {
                 // Without a key field every existing row is kept.
@@ -105,7 +105,7 @@ namespace SyviNix
                     // Old rows are padded with "" for the columns added above, so every row has
                     // cols.Count cells.
                     for (int c = 0; c < wide.Length; c++) wide[c] = c < line.Length ? line[c] : "";
-                    table2.Add(wide);
+                    edited.Add(wide);
                 }
             }
             foreach (var row in rows)
@@ -114,23 +114,23 @@ namespace SyviNix
                 // Fields the row lacks are written as "". Dictionary keys are matched to columns
                 // without regard to case.
                 for (int c = 0; c < line.Length; c++) line[c] = Value(row, cols[c]) ?? "";
-                table2.Add(line);
+                edited.Add(line);
             }
 
-            // The rows are flattened row by row, so the array length is table2.Count × cols.Count.
+            // The rows are flattened row by row, so the array length is edited.Count × cols.Count.
             // For example, 3 rows of 4 columns give 12 cells.
-            var flat = table2.SelectMany(r => r).ToArray();
+            var flat = edited.SelectMany(r => r).ToArray();
             var fields = cols.ToArray();
             int version = table.Version;
             // The version comes from the editing read, which is the only read that can be written
             // back.
-            int rotten = _m.DatabaseTables.SetTableForEditingArray(key, ref version, ref fields, table2.Count, ref flat);
-            if (rotten != 0)
+            int written = _m.DatabaseTables.SetTableForEditingArray(key, ref version, ref fields, edited.Count, ref flat);
+            if (written != 0)
             {
                 // The pending edit is cancelled so a rejected table is not carried into a later
                 // ApplyEditedTables.
                 _m.DatabaseTables.CancelTableEditing();
-                res.ReturnCode = rotten;
+                res.ReturnCode = written;
                 res.Log = $"ETABS would not take the rows for «{key}».";
                 return res;
             }
@@ -138,12 +138,12 @@ namespace SyviNix
             int fatal = 0, errors = 0, warnings = 0;
             int info = 0;
             string log = "";
-            int rotz = _m.DatabaseTables.ApplyEditedTables(true, ref fatal, ref errors, ref warnings, ref info, ref log);
+            int applied = _m.DatabaseTables.ApplyEditedTables(true, ref fatal, ref errors, ref warnings, ref info, ref log);
 
             LastLog = log ?? "";
             // A zero API return still counts as failure when ETABS reports any fatal or error
             // entries. Warnings alone leave it at 0.
-            res.ReturnCode = rotz != 0 ? rotz : (fatal > 0 || errors > 0 ? 1 : 0);
+            res.ReturnCode = applied != 0 ? applied : (fatal > 0 || errors > 0 ? 1 : 0);
             res.Fatal = fatal;
             res.Errors = errors;
             res.Warnings = warnings;

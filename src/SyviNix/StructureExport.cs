@@ -123,15 +123,15 @@ internal sealed class StructureExport
             bool visible = false;
             string gridType = "", bubbleLoc = "";
             double loopScale = 0;
-            int num = 0, numX = 0, numY = 0, numR = 0;
-            string[] xLab = null, yLab = null, rLab = null;
-            double[] x = null, yy = null, rr = null, angle = null, startR = null, endR = null;
-            bool[] xVis = null, yVis = null, rVis = null;
+            int num = 0, numX = 0, numY = 0, numGen = 0;
+            string[] xLab = null, yLab = null, genLab = null;
+            double[] x = null, y = null, genX1 = null, genY1 = null, genX2 = null, genY2 = null;
+            bool[] xVis = null, yVis = null, genVis = null;
             string[] tag = null, tagR = null, color = null;
             if (_m.GridSys.GetGridSysCartesian(system, ref x0, ref y0, ref rotation, ref visible,
                     ref gridType, ref bubbleLoc, ref loopScale, ref num, ref numX, ref xLab, ref x, ref xVis,
-                    ref tag, ref numY, ref yLab, ref yy, ref yVis, ref tagR, ref numR, ref rLab, ref rr, ref angle,
-                    ref startR, ref endR, ref rVis, ref color) != 0)
+                    ref tag, ref numY, ref yLab, ref y, ref yVis, ref tagR, ref numGen, ref genLab, ref genX1, ref genY1,
+                    ref genX2, ref genY2, ref genVis, ref color) != 0)
             {
                 // A non-zero return is taken to mean a non-cartesian system. It is skipped and
                 // noted, and the other systems are still read.
@@ -143,13 +143,13 @@ internal sealed class StructureExport
             var lines = new List<(string Lab, string Axis, double A, double B, double C, double D, double E, bool Vis)>();
             // Each X line is drawn across the full span of the Y ordinates, and each Y line across
             // the X span. With no Y lines, an X line runs from 0 to 0.
-            double xLo = Min(x), xHi = Max(x), yLo = Min(yy), yHi = Max(yy);
+            double xLo = Min(x), xHi = Max(x), yLo = Min(y), yHi = Max(y);
             for (int i = 0; i < numX && xLab != null && i < xLab.Length; i++)
                 lines.Add((xLab[i], "X", At(x, i), At(x, i), yLo, At(x, i), yHi, At(xVis, i, true)));
             for (int j = 0; j < numY && yLab != null && j < yLab.Length; j++)
-                lines.Add((yLab[j], "Y", At(yy, j), xLo, At(yy, j), xHi, At(yy, j), At(yVis, j, true)));
-            for (int k = 0; k < numR && rLab != null && k < rLab.Length; k++)
-                lines.Add((rLab[k], "G", 0, At(rr, k), At(angle, k), At(startR, k), At(endR, k), At(rVis, k, true)));
+                lines.Add((yLab[j], "Y", At(y, j), xLo, At(y, j), xHi, At(y, j), At(yVis, j, true)));
+            for (int k = 0; k < numGen && genLab != null && k < genLab.Length; k++)
+                lines.Add((genLab[k], "G", 0, At(genX1, k), At(genY1, k), At(genX2, k), At(genY2, k), At(genVis, k, true)));
 
             // Rotations below 1e-6° count as none.
             bool rotated = Math.Abs(rotation) > 1e-6;
@@ -419,12 +419,12 @@ internal sealed class StructureExport
 
     private void Areas()
     {
-        int wall = 0, vertices = 0;
+        int n = 0, vertices = 0;
         string[] name = null, point = null;
         eAreaDesignOrientation[] orientation = null;
         int[] pointCount = null;
         double[] x = null, y = null, z = null;
-        if (_m.AreaObj.GetAllAreas(ref wall, ref name, ref orientation, ref vertices,
+        if (_m.AreaObj.GetAllAreas(ref n, ref name, ref orientation, ref vertices,
                 ref pointCount, ref point, ref x, ref y, ref z) != 0)
             throw new InvalidOperationException("GetAllAreas refused");
         var labels = LabelMap(_a.AreaLabels());
@@ -432,7 +432,7 @@ internal sealed class StructureExport
         // the final delimiter tells which.
         bool meshed = pointCount != null && pointCount.Length > 0 && pointCount[pointCount.Length - 1] == vertices - 1;
         int start = 0;
-        for (int i = 0; i < wall && name != null && i < name.Length; i++)
+        for (int i = 0; i < n && name != null && i < name.Length; i++)
         {
             // Without a delimiter for this area, it takes every remaining vertex.
             int stop = pointCount != null && i < pointCount.Length ? pointCount[i] + (meshed ? 1 : 0) : vertices;
@@ -441,9 +441,9 @@ internal sealed class StructureExport
             if (!labels.TryGetValue(analysis, out var o)) { label = analysis; st = ""; }
             else { label = o.Label; st = o.Story; }
 
-            string property_ = "", guidValue = "";
+            string property = "", guidValue = "";
             bool opening = false;
-            _m.AreaObj.GetProperty(analysis, ref property_);
+            _m.AreaObj.GetProperty(analysis, ref property);
             _m.AreaObj.GetOpening(analysis, ref opening);
             _m.AreaObj.GetGUID(analysis, ref guidValue);
 
@@ -455,7 +455,7 @@ internal sealed class StructureExport
                      : orient == eAreaDesignOrientation.Wall  ? "wall"
                      : orient == eAreaDesignOrientation.Null ? "null" : "other",
                 UniqueName = analysis, Guid = guidValue,
-                Property = opening ? "" : property_, Opening = opening,
+                Property = opening ? "" : property, Opening = opening,
             };
             // The v < vertices bound keeps a delimiter past the end from indexing beyond x, y and
             // z.
